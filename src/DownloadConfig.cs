@@ -1,0 +1,28 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+public class DownloadConfig : MonoBehaviour
+{
+
+
+
+    protected string url = "https://radioapp.example/test/test/Radio/config.json";
+    // Use this for initialization
+    public void Start()
+    {
+
+    }
+    /// <summary>
+    /// Coroutine; result gets the response text after the request finishes, and it is not checked
+    /// for a failed request.
+    /// </summary>
+    public IEnumerator Check(System.Action<string> result)
+    {
+        WWW w = new WWW(url);              //создаем подключение
+        yield return w;
+        Debug.Log("Found ... ==>" + w.text + "<==");
+        result(w.text);
+    }
+}
