@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using UnityEngine.Networking;
 
 /// <summary>
-/// Button that should open a list of more apps; url is set in the Inspector.
+/// Button that opens a list of more apps; url is set in the Inspector.
 /// </summary>
 public class MoreApp : MonoBehaviour
 {
@@ -25,11 +25,8 @@ public class MoreApp : MonoBehaviour
 
     }
 
-    /// <summary>
-    /// Clicking the button does nothing yet, because this method is empty.
-    /// </summary>
     private void OpenMoreApp()
     {
-
+        Application.OpenURL(url);
     }
 }

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The type of RadioStatic's _LoadIconForStation field; nothing calls one.
+/// </summary>
+public class LoadIconForStation : MonoBehaviour
+{
+}
