@@ -2,6 +2,7 @@
 // runs frames about 60 times a second and reads typed commands (see README).
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -13,7 +14,8 @@ using UnityEngine.UI;
 
 public static class Program
 {
-    public const float Step = 1f / 60;
+    static readonly Stopwatch clock = Stopwatch.StartNew();
+    static float lastFrame;
 
     public static void Main()
     {
@@ -29,15 +31,22 @@ public static class Program
         while (!Engine.QuitRequested)
         {
             Frame();
-            if (input.TryTake(out var command)) Console.Write(Run(command));
+            if (input.TryTake(out var command))
+            {
+                try { Console.Write(Run(command)); }
+                catch (Exception e) { Console.WriteLine(e.Message); }
+            }
             else if (input.IsCompleted) break;
         }
     }
 
+    /// <summary>About 60 frames a second; game time follows the clock.</summary>
     static void Frame()
     {
-        Engine.Frame(Step);
         Thread.Sleep(16);
+        float now = (float)clock.Elapsed.TotalSeconds;
+        Engine.Frame(now - lastFrame);
+        lastFrame = now;
     }
 
     /// <summary>One typed command; show returns the listing.</summary>
@@ -68,7 +77,7 @@ public static class Program
                 Engine.PressKey(KeyCode.Escape);
                 break;
             case "wait":
-                for (float t = 0; t < float.Parse(rest, CultureInfo.InvariantCulture) && !Engine.QuitRequested; t += Step) Frame();
+                for (float end = Time.time + float.Parse(rest, CultureInfo.InvariantCulture); Time.time < end && !Engine.QuitRequested;) Frame();
                 break;
             case "quit":
                 Application.Quit();

@@ -15,6 +15,7 @@ using Xunit;
 /// </summary>
 public class JobTests
 {
+    const float Step = 1f / 60;
     static readonly int port = FreePort();
     static readonly HttpListener server = WebServer.Program.Start(port);
     readonly string data = Directory.CreateTempSubdirectory().FullName;
@@ -42,7 +43,7 @@ public class JobTests
         Engine.Reset();
         Program.Build();
         Engine.StartScene();
-        Engine.Frame(Program.Step);
+        Engine.Frame(Step);
     }
 
     static void Run(params string[] commands)
@@ -50,7 +51,7 @@ public class JobTests
         foreach (var command in commands)
         {
             Program.Run(command);
-            Engine.Frame(Program.Step);
+            Engine.Frame(Step);
         }
     }
 
@@ -65,7 +66,7 @@ public class JobTests
     static int Count(string text, string within) => within.Split(text).Length - 1;
 
     /// <summary>Runs frames, giving the web requests time, until the condition holds.</summary>
-    static void Until(Func<bool> condition, float step = Program.Step)
+    static void Until(Func<bool> condition, float step = Step)
     {
         for (var start = DateTime.Now; !condition(); Thread.Sleep(2))
         {
@@ -296,7 +297,7 @@ public class JobTests
     [Fact]
     public void FilterRadioSetsTheGenreFilter()
     {
-        Engine.Frame(Program.Step);
+        Engine.Frame(Step);
         Find<FilterRadio>().FilterGenre("Jazz");
         Assert.Equal("Jazz", Find<RadioManager>().Filter.Genres);
     }
@@ -314,7 +315,7 @@ public class JobTests
     [Fact]
     public void SplashAdIsSizedTo320x250()
     {
-        Engine.Frame(Program.Step);
+        Engine.Frame(Step);
         Assert.Contains("SplashAd 320x250", Shown());
     }
 
