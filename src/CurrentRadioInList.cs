@@ -48,8 +48,8 @@ public class CurrentRadioInList : MonoBehaviour
     public void UpdateData(Sprite sprite)
     {
         Manager._simplePlayer.CurrentStation = _RadioPlayer.Station;
-        // Each call adds one more handler, so calling this again for the same row makes
-        // onAudioStart run once per call.
+        // Removed first, so a refresh does not add one more handler.
+        Manager._simplePlayer.OnAudioStart -= onAudioStart;
         Manager._simplePlayer.OnAudioStart += onAudioStart;
         Icon.sprite = sprite;
         Name.text = _RadioPlayer.Station.Name;

@@ -15,14 +15,18 @@ public class DownloadConfig : MonoBehaviour
 
     }
     /// <summary>
-    /// Coroutine; result gets the response text after the request finishes, and it is not checked
-    /// for a failed request.
+    /// Coroutine; result gets the response text after the request finishes. A failed request is
+    /// logged and result is not called.
     /// </summary>
     public IEnumerator Check(System.Action<string> result)
     {
         WWW w = new WWW(url);              //создаем подключение
         yield return w;
         Debug.Log("Found ... ==>" + w.text + "<==");
-        result(w.text);
+        if (string.IsNullOrEmpty(w.error))
+            result(w.text);
+        else
+            Debug.LogWarning("Could not load the config: " + w.error);
+        w.Dispose();
     }
 }

@@ -105,7 +105,8 @@ public class RadioList : MonoBehaviour
             }
             else
             {
-                station.Icon = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                Texture2D texture = www.texture;
+                station.Icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
                 Debug.Log(station.Name+" OK");
             GameObject tets = GameObject.CreatePrimitive(PrimitiveType.Quad);
             tets.AddComponent<Image>().sprite = station.Icon;
@@ -116,6 +117,7 @@ public class RadioList : MonoBehaviour
         {
             Debug.LogWarning("Could not load image: " + www.error);
         }
+        www.Dispose();
       
     }
 
@@ -260,7 +262,7 @@ public class RadioList : MonoBehaviour
         {
             Destroy(item.gameObject);
         }
-        if (isFavorite&&lastGenre!=string.Empty)
+        if (isFavorite&&!string.IsNullOrEmpty(lastGenre))
         {
             ReloadStationByGenre();
             isFavorite = false;
@@ -400,19 +402,19 @@ public class RadioList : MonoBehaviour
         }
     }
     /// <summary>
-    /// Appends one entry per station to list, with the genre as the name and a fixed URL. It then
-    /// writes the whole list, including the entries already loaded, to Resources under
+    /// Appends one entry per distinct Genres string to list, with the genre as the name and a fixed
+    /// URL. It then writes the whole list, including the entries already loaded, to Resources under
     /// Application.dataPath. This also changes the in-memory lookup that panels use.
     /// </summary>
     public void WriteJsonToFile()
     {
-        List<RadioStation> nspl = new List<RadioStation>();
+        List<string> nspl = new List<string>();
         List<RadioStation> ns=Manager._RadioManager.Stations;
         foreach (var item in ns)
         {
-            if (!nspl.Contains(item))
+            if (!nspl.Contains(item.Genres))
             {
-                nspl.Add(item);
+                nspl.Add(item.Genres);
                 UrlIconSation iconSation = new UrlIconSation();
                 iconSation.NameStation = item.Genres;
                 iconSation.UrlIcon = "https://icons.example/test/test/images.jpg";
@@ -451,7 +453,8 @@ public class RadioList : MonoBehaviour
                
                     iconSation.NameStation = sa.NameStation;
                
-                    iconSation.Icon = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                    Texture2D texture = www.texture;
+                    iconSation.Icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
                    IconsForStations.Add(iconSation);
 
             }
@@ -459,19 +462,23 @@ public class RadioList : MonoBehaviour
             {
                 Debug.LogWarning("Could not load image: " + www.error);
             }
+            www.Dispose();
         }
         
     }
 
 
     /// <summary>
-    /// Fetches the genre icon JSON and hands its body to loadIconGenre.
+    /// Fetches the genre icon JSON and hands its body to loadIconGenre; a failed request is logged.
     /// </summary>
     IEnumerator loadIconGenreJson()
     {
         var www = new WWW(urlIconGenre);
         yield return www;
-        StartCoroutine(loadIconGenre(www.text));
+        if (string.IsNullOrEmpty(www.error))
+            StartCoroutine(loadIconGenre(www.text));
+        else
+            Debug.LogWarning("Could not load the genre icon list: " + www.error);
 
     }
 
@@ -497,7 +504,8 @@ public class RadioList : MonoBehaviour
                 
                     iconSation.NameStation = sa.NameStation;
                 
-                    iconSation.Icon = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                    Texture2D texture = www.texture;
+                    iconSation.Icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
                     IconsForGenre.Add(iconSation);
             
 
@@ -506,18 +514,26 @@ public class RadioList : MonoBehaviour
             {
                 Debug.LogWarning("Could not load image: " + www.error);
             }
+            www.Dispose();
         }
     }
 
     /// <summary>
-    /// Panels built before this finishes keep the entry found in the earlier list.
+    /// Panels built before this finishes keep the entry found in the earlier list. A failed
+    /// request or a reply without RadioList keeps the earlier list.
     /// </summary>
     IEnumerator loadIconStationJson()
     {
         var www = new WWW(urlIconStation);
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            Debug.LogWarning("Could not load the station icon list: " + www.error);
+            yield break;
+        }
         ListContainer container = JsonUtility.FromJson<ListContainer>(www.text);
-        list = container.RadioList;
+        if (container.RadioList != null)
+            list = container.RadioList;
 
     }
 }

@@ -40,8 +40,8 @@ public class RadioStatic : MonoBehaviour {
 
     /// <summary>
     /// On first use the cache directory persistentDataPath/IconsStations is created, so GetFiles
-    /// returns nothing then. A cached file counts when the station name appears anywhere in its
-    /// path, and the file read is IconsStations/&lt;station name&gt; with no extension.
+    /// returns nothing then. A cached file counts when its name is the station name, with no
+    /// extension, and that file IconsStations/&lt;station name&gt; is read.
     /// </summary>
     public void SetData(RadioStation radioStation, RadioPlayer player, Sprite sprite, RadioList radioList, UrlIconSation urlIconSation)
     {
@@ -72,7 +72,7 @@ public class RadioStatic : MonoBehaviour {
             foreach (string item in dll)
             {
 
-                if (item.Contains(_RadioStation.Name))
+                if (Path.GetFileName(item) == _RadioStation.Name)
                 {
                     isLocalIcon = true;
                 }
@@ -142,7 +142,8 @@ public class RadioStatic : MonoBehaviour {
 
             iconSation.NameStation = urlIconSation.NameStation;
 
-            iconSation.Icon = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            Texture2D texture = www.texture;
+            iconSation.Icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             _RadioList.IconsForStations.Add(iconSation);
             Icon.sprite =iconSation.Icon;
             string sa = urlIconSation.UrlIcon.Substring(urlIconSation.UrlIcon.Length - 3);
@@ -153,6 +154,7 @@ public class RadioStatic : MonoBehaviour {
         {
             Debug.LogWarning("Could not load image: " + www.error);
         }
+        www.Dispose();
 
     }
 

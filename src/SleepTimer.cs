@@ -75,7 +75,7 @@ public class SleepTimer : MonoBehaviour
         while (Time.realtimeSinceStartup < start + time)
         {
             float elapsed = Time.realtimeSinceStartup - start;
-            TextTime.text = elapsed.ToString()+" minutes";
+            TextTime.text = (elapsed / 60).ToString()+" minutes";
             yield return null;
         }
 

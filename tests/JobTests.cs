@@ -117,7 +117,7 @@ public class JobTests
     {
         WWW.Base = "http://127.0.0.1:" + FreePort();
         Open();
-        Until(() => Logged("No ad config"));
+        Until(() => Logged("Could not load the config"));
         Run("click Start");
         Assert.True(Logged("AdMob interstitial  requested"));
     }
@@ -164,6 +164,7 @@ public class JobTests
     [Fact]
     public void RowIconsComeFromTheCacheFileElseTheSharedListElseADownload()
     {
+        Application.persistentDataPath = Path.Combine(data, "Gamma Mix");
         string cache = Path.Combine(Application.persistentDataPath, "IconsStations");
         Directory.CreateDirectory(cache);
         var header = new byte[24];
@@ -173,6 +174,7 @@ public class JobTests
         Ready();
         Run("click Rock");
         UntilShown("[11x11]\nName \"Beta Rock FM\"");
+        UntilShown("[12x12]\nName \"Gamma Mix\"");
         Assert.Contains("[30x30]\nName \"Alpha Rock\"", Shown());
         Sprite downloaded = IconOf("Beta Rock FM");
         Run("click Genres", "click Jazz");
@@ -184,6 +186,18 @@ public class JobTests
     }
 
     [Fact]
+    public void RowsAreBuiltWhenTheIconListReplyHasNoList()
+    {
+        Engine.Reset();
+        Program.Build();
+        Find<RadioList>().urlIconStation = "https://radioapp.example/test/test/Radio/config.json";
+        Engine.StartScene();
+        Ready();
+        Run("click Rock");
+        Assert.Contains("[default]\nName \"Gamma Mix\"", Shown());
+    }
+
+    [Fact]
     public void PickedStationPlaysAndTheBarShowsItsIconNameAndTrack()
     {
         PlayAlpha();
@@ -191,6 +205,14 @@ public class JobTests
         Assert.Contains("CurrentStation\nIcon [10x10]\nName \"Alpha Rock\"", shown);
         Assert.Contains("PlayStop [stop]", shown);
         Assert.Equal(1, UniRate.Instance.eventCount);
+        int AudioStarts() { lock (Engine.Logs) return Engine.Logs.Count(l => l == typeof(Crosstales.Radio.Model.RadioStation).FullName); }
+        int before = AudioStarts();
+        Run("click Beta Rock FM");
+        UntilShown("Description \"Beta Band \\nOld Roads\"");
+        int once = AudioStarts() - before;
+        Run("click Alpha Rock");
+        UntilShown("Description \"The Alphas \\nFirst Light\"");
+        Assert.Equal(once, AudioStarts() - before - once);
     }
 
     [Fact]
@@ -228,6 +250,8 @@ public class JobTests
     [Fact]
     public void LikeTogglesAFavourite_FavoritesListsIt_GenresReopensTheLastGenre_ItLastsARestart()
     {
+        foreach (var command in new[] { "click Start", "click Favorites", "click Genres" }) Program.Run(command);
+        UntilShown("[23x23]\nName \"Jazz\"");
         PlayAlpha();
         Run("click Like");
         Assert.Contains("Like (blue)", Shown());

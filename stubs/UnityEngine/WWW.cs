@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW
+    public class WWW : IDisposable
     {
         public static string Base = Environment.GetEnvironmentVariable("WWW_BASE");
         internal static readonly HttpClient client = new HttpClient();
@@ -45,6 +45,9 @@ namespace UnityEngine
         public string error => isDone ? failure : null;
         public byte[] bytes => isDone ? request.Result : Array.Empty<byte>();
         public string text => Encoding.UTF8.GetString(bytes);
+
+        /// <summary>The response is closed once read, so there is nothing more to free.</summary>
+        public void Dispose() { }
 
         public Texture2D texture
         {
