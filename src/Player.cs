@@ -87,7 +87,7 @@ public class Player : MonoBehaviour
         }
         if (_RadioPlayer.Station.Icon != null)
         {
-            Icon.sprite = _RadioPlayer.Station.Icon; ;
+            Icon.sprite = _RadioPlayer.Station.Icon;
         }
 
 
@@ -198,4 +198,4 @@ public class Player : MonoBehaviour
             _RadioPlayer.OnBufferingProgressUpdate -= onBufferingProgressUpdate;
         }
     }
-};
+}

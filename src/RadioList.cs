@@ -154,7 +154,7 @@ public class RadioList : MonoBehaviour
         }
         foreach (RadioStation station in stations)
         {
-            GameObject RPanel = Instantiate(RadioPanel) as GameObject;
+            GameObject RPanel = Instantiate(RadioPanel);
             RPanel.transform.SetParent(Content);
             RectTransform rt = RPanel.GetComponent<RectTransform>();
             // SetParent keeps the world scale by default, so the local scale is reset to match
@@ -279,7 +279,7 @@ public class RadioList : MonoBehaviour
                 if (!Genres.Contains(station.Genres))
                 {
                     Genres.Add(station.Genres);
-                    GameObject GPanel = Instantiate(GenrePanel) as GameObject;
+                    GameObject GPanel = Instantiate(GenrePanel);
                     GPanel.transform.SetParent(Content);
                     RectTransform rt = GPanel.GetComponent<RectTransform>();
                     rt.localScale = new Vector3(1f, 1f, 1f);
@@ -383,7 +383,7 @@ public class RadioList : MonoBehaviour
         foreach (RadioStation station in FavoriteStations)
         {
 
-            GameObject RPanel = Instantiate(RadioPanel) as GameObject;
+            GameObject RPanel = Instantiate(RadioPanel);
             RPanel.transform.SetParent(Content);
             RectTransform rt = RPanel.GetComponent<RectTransform>();
             rt.localScale = new Vector3(1f, 1f, 1f);
