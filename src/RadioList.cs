@@ -161,8 +161,6 @@ public class RadioList : MonoBehaviour
             // Content.
             rt.localScale = new Vector3(1f, 1f, 1f);
 
-           IconSation txt= IconsForStations.Find(x => x.NameStation== station.Name);
-
             UrlIconSation u = list.Find(x=>x.NameStation==station.Name);
                 RadioStatic RS = RPanel.GetComponent<RadioStatic>();
                 RS.SetData(station,Manager._RadioPlayer,DefaultSationSprite,this,u);
@@ -273,8 +271,6 @@ public class RadioList : MonoBehaviour
             lastGenre = string.Empty;
             foreach (RadioStation station in Manager._RadioManager.Stations)
             {
-
-                bool isExist = Genres.Exists(x => x == station.Genres);
 
                 if (!Genres.Contains(station.Genres))
                 {
@@ -409,8 +405,7 @@ public class RadioList : MonoBehaviour
     public void WriteJsonToFile()
     {
         List<string> nspl = new List<string>();
-        List<RadioStation> ns=Manager._RadioManager.Stations;
-        foreach (var item in ns)
+        foreach (var item in Manager._RadioManager.Stations)
         {
             if (!nspl.Contains(item.Genres))
             {

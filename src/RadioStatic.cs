@@ -146,7 +146,6 @@ public class RadioStatic : MonoBehaviour {
             iconSation.Icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             _RadioList.IconsForStations.Add(iconSation);
             Icon.sprite =iconSation.Icon;
-            string sa = urlIconSation.UrlIcon.Substring(urlIconSation.UrlIcon.Length - 3);
 
           
         }

@@ -8,8 +8,6 @@ public class TestSplashAds : MonoBehaviour {
     public Canvas canvas;
 	// Use this for initialization
 	void Start () {
-        RectTransform r = ADSimitator.GetComponent<RectTransform>();
-        Camera c = Camera.main;
         Vector2 size = new Vector2(320, 250);
         // The 320x250 size is snapped to the canvas pixel grid as a point and used as sizeDelta.
         Vector2 final = RectTransformUtility.PixelAdjustPoint(size, myRectT, canvas);
@@ -27,8 +25,6 @@ public class TestSplashAds : MonoBehaviour {
     /// </summary>
     int CalculateBannerHeight()
     {
-        int leftoverHeightReferenceValue = 90 * Mathf.RoundToInt(Screen.dpi / 240f);
-
         if (Screen.height <= 400 * Mathf.RoundToInt(Screen.dpi / 160f))
         {
             return 32 * Mathf.RoundToInt(Screen.dpi / 160f);

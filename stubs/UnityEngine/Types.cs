@@ -75,11 +75,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => Engine.keysUp.Contains(key);
     }
 
-    public class Camera : Component
-    {
-        public static Camera main;
-    }
-
     public class Canvas : Component
     {
         public float scaleFactor = 1;
