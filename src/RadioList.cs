@@ -108,8 +108,8 @@ public class RadioList : MonoBehaviour
                 Texture2D texture = www.texture;
                 station.Icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
                 Debug.Log(station.Name+" OK");
-            GameObject tets = GameObject.CreatePrimitive(PrimitiveType.Quad);
-            tets.AddComponent<Image>().sprite = station.Icon;
+            GameObject iconQuad = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            iconQuad.AddComponent<Image>().sprite = station.Icon;
             }
            
         }
@@ -161,9 +161,9 @@ public class RadioList : MonoBehaviour
             // Content.
             rt.localScale = new Vector3(1f, 1f, 1f);
 
-            UrlIconSation u = list.Find(x=>x.NameStation==station.Name);
+            UrlIconSation urlIconSation = list.Find(x=>x.NameStation==station.Name);
                 RadioStatic RS = RPanel.GetComponent<RadioStatic>();
-                RS.SetData(station,Manager._RadioPlayer,DefaultSationSprite,this,u);
+                RS.SetData(station,Manager._RadioPlayer,DefaultSationSprite,this,urlIconSation);
 
             Button b = RPanel.GetComponent<Button>();
             // RS is declared inside the loop, so each button selects its own panel.
@@ -282,7 +282,7 @@ public class RadioList : MonoBehaviour
 
                     // Matches any genre icon whose name occurs inside the station's genres string.
                     // WaitGenreIcon instead needs an exact match.
-                    IconSation txt = IconsForGenre.Find(x => station.Genres.Contains(x.NameStation));
+                    IconSation genreIcon = IconsForGenre.Find(x => station.Genres.Contains(x.NameStation));
 
                    GPanel.transform.GetChild(1).GetComponent<Text>().text = station.Genres;
                     // The foreach variable is fresh per iteration, so each button filters by its
@@ -291,9 +291,9 @@ public class RadioList : MonoBehaviour
                         FilterGenre(station.Genres);
                     });
                     // The prefab's child 0 must be the icon Image and child 1 the label.
-                    if (txt!=null)
+                    if (genreIcon!=null)
                     {
-                        GPanel.transform.GetChild(0).GetComponent<Image>().sprite = txt.Icon;
+                        GPanel.transform.GetChild(0).GetComponent<Image>().sprite = genreIcon.Icon;
                     }
                     else
                     {
@@ -384,10 +384,10 @@ public class RadioList : MonoBehaviour
             RectTransform rt = RPanel.GetComponent<RectTransform>();
             rt.localScale = new Vector3(1f, 1f, 1f);
 
-           UrlIconSation u = list.Find(x => x.NameStation == station.Name);
+           UrlIconSation urlIconSation = list.Find(x => x.NameStation == station.Name);
 
             RadioStatic RS = RPanel.GetComponent<RadioStatic>();
-            RS.SetData(station, Manager._RadioPlayer, DefaultSationSprite,this, u);
+            RS.SetData(station, Manager._RadioPlayer, DefaultSationSprite,this, urlIconSation);
 
             Button b = RPanel.GetComponent<Button>();
             b.onClick.AddListener(() =>
@@ -404,14 +404,14 @@ public class RadioList : MonoBehaviour
     /// </summary>
     public void WriteJsonToFile()
     {
-        List<string> nspl = new List<string>();
-        foreach (var item in Manager._RadioManager.Stations)
+        List<string> writtenGenres = new List<string>();
+        foreach (var station in Manager._RadioManager.Stations)
         {
-            if (!nspl.Contains(item.Genres))
+            if (!writtenGenres.Contains(station.Genres))
             {
-                nspl.Add(item.Genres);
+                writtenGenres.Add(station.Genres);
                 UrlIconSation iconSation = new UrlIconSation();
-                iconSation.NameStation = item.Genres;
+                iconSation.NameStation = station.Genres;
                 iconSation.UrlIcon = "https://icons.example/test/test/images.jpg";
                 list.Add(iconSation);
             }
@@ -437,16 +437,16 @@ public class RadioList : MonoBehaviour
 
         list = container.RadioList;
 
-        foreach (UrlIconSation sa in container.RadioList)
+        foreach (UrlIconSation urlIconSation in container.RadioList)
         {
-            var www = new WWW(sa.UrlIcon);
+            var www = new WWW(urlIconSation.UrlIcon);
             yield return www;
             Debug.Log(www.isDone);
             if (string.IsNullOrEmpty(www.error))
             {
                     IconSation iconSation = new IconSation();
                
-                    iconSation.NameStation = sa.NameStation;
+                    iconSation.NameStation = urlIconSation.NameStation;
                
                     Texture2D texture = www.texture;
                     iconSation.Icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
@@ -488,16 +488,16 @@ public class RadioList : MonoBehaviour
 
         ListContainer container = JsonUtility.FromJson<ListContainer>(json);
 
-       foreach (UrlIconSation sa in container.RadioList)
+       foreach (UrlIconSation urlIconSation in container.RadioList)
         {
-            var www = new WWW(sa.UrlIcon);
+            var www = new WWW(urlIconSation.UrlIcon);
             yield return www;
             if (string.IsNullOrEmpty(www.error))
             {
                
                     IconSation iconSation = new IconSation();
                 
-                    iconSation.NameStation = sa.NameStation;
+                    iconSation.NameStation = urlIconSation.NameStation;
                 
                     Texture2D texture = www.texture;
                     iconSation.Icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));

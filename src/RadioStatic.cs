@@ -28,7 +28,7 @@ public class RadioStatic : MonoBehaviour {
 
     private string filePath_android;
     private string filePath_Windows;
-    string[] dll;
+    string[] iconFiles;
     void Start () {
 
       
@@ -54,22 +54,22 @@ public class RadioStatic : MonoBehaviour {
         Genre.text = _RadioStation.Genres;
         Description.text = _RadioStation.Description;
         Player = player;
-        IconSation txt = _RadioList.IconsForStations.Find(x => x.NameStation == _RadioStation.Name);
+        IconSation sharedIcon = _RadioList.IconsForStations.Find(x => x.NameStation == _RadioStation.Name);
         // isLocalIcon is only ever set to true.
         if (!isLocalIcon)
         {
             if (System.IO.Directory.Exists(filePath_android + "/IconsStations"))
             {
-                dll = System.IO.Directory.GetFiles(filePath_android + "/IconsStations");
+                iconFiles = System.IO.Directory.GetFiles(filePath_android + "/IconsStations");
 
             }
             else
             {
                 System.IO.Directory.CreateDirectory(filePath_android + "/IconsStations");
-                dll = System.IO.Directory.GetFiles(filePath_android + "/IconsStations");
+                iconFiles = System.IO.Directory.GetFiles(filePath_android + "/IconsStations");
             }
 
-            foreach (string item in dll)
+            foreach (string item in iconFiles)
             {
 
                 if (Path.GetFileName(item) == _RadioStation.Name)
@@ -81,13 +81,13 @@ public class RadioStatic : MonoBehaviour {
 
             if (!isLocalIcon)
             {
-                if (txt == null)
+                if (sharedIcon == null)
                 {
                     StartCoroutine(LoadIcon(urlIconSation));
                 }
                 else
                 {
-                    Icon.sprite = txt.Icon;
+                    Icon.sprite = sharedIcon.Icon;
                 }
             }
             else
@@ -103,7 +103,7 @@ public class RadioStatic : MonoBehaviour {
         }
         else
         {
-            Icon.sprite = txt.Icon;
+            Icon.sprite = sharedIcon.Icon;
         }
 
 
